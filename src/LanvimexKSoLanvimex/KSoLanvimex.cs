@@ -55,11 +55,9 @@ namespace KSoLanvimexBD
                 object oResult1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 return (oResult1 == null) ? DBNull.Value : oResult1;
             }
-            catch (TimeoutException)
+            catch (TimeoutException to)
             {
-                InicializaServer();
-                object oResult1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (oResult1 == null) ? DBNull.Value : oResult1;
+                throw new System.Runtime.InteropServices.COMException(to.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -253,13 +251,13 @@ namespace KSoLanvimexBD
             {
                 p_data_out = 0;
                 p_txtError = eCD.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException to)
             {
                 p_data_out = 0;
                 p_txtError = to.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -445,14 +443,9 @@ namespace KSoLanvimexBD
                 pDataOUT = pDataOUT11;
                 return resultado;
             }
-            catch (TimeoutException)
+            catch (TimeoutException to)
             {
-                InicializaServer();
-                object[] pDataIN11 = (object[]) pDataIN;
-                object[] pDataOUT11;
-                var resultado = com.EjecutarSQL(pDataIN11, out  pDataOUT11, out  pStError);
-                pDataOUT = pDataOUT11;
-                return resultado;
+                throw new System.Runtime.InteropServices.COMException(to.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
+using System.Threading.Tasks;
 
 namespace LanvimexKSoLanvimex.Tests
 {
@@ -48,6 +49,20 @@ namespace LanvimexKSoLanvimex.Tests
                 Thread.Sleep(50);
             }
             return false;
+        }
+
+        // Detiene el proceso del servidor, que no responde hasta reanudarlo pasados los milisegundos dados.
+        public Task Pausar(int milisegundos)
+        {
+            Process.Start("kill", "-STOP " + proceso.Id).WaitForExit();
+            return Task.Delay(milisegundos).ContinueWith(_ => Process.Start("kill", "-CONT " + proceso.Id).WaitForExit());
+        }
+
+        // Tras una llamada abandonada por tiempo agotado, el AppServer bajo Mono tarda un minuto en aceptar conexiones nuevas.
+        public void Reiniciar()
+        {
+            Detener();
+            Iniciar();
         }
 
         public void Detener()

@@ -1,5 +1,7 @@
 using System;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
 using KSoLanvimexBD;
 using Xunit;
 
@@ -22,6 +24,13 @@ namespace LanvimexKSoLanvimex.Tests
             return cliente;
         }
 
+        // Acorta la espera de respuesta del canal, para que una llamada al servidor pausado agote el tiempo.
+        private static void AcortarEspera(KSoLanvimex cliente)
+        {
+            var canal = typeof(KSoLanvimex).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(cliente);
+            ((IContextChannel)canal).OperationTimeout = TimeSpan.FromSeconds(1);
+        }
+
         [Fact]
         public void ProgramLogin_AceptaUsuarioYRechazaUsuarioVacio()
         {
@@ -31,6 +40,14 @@ namespace LanvimexKSoLanvimex.Tests
             Assert.Equal(new object[] { "ana" }, datos);
             Assert.Equal(1, cliente.ProgramLogin(new object[] { "", "clave" }, out _, out error));
             Assert.Equal("Usuario o clave no válidos", error);
+
+            cliente.Dispose();
+            servidor.Detener();
+            using var sinServidor = new KSoLanvimex();
+            sinServidor.Set_Appserver("localhost", servidor.Puerto);
+            Assert.Equal(1, sinServidor.ProgramLogin(new object[] { "ana", "clave" }, out _, out error));
+            Assert.NotEmpty(error);
+            servidor.Iniciar();
         }
 
         [Fact]
@@ -49,6 +66,17 @@ namespace LanvimexKSoLanvimex.Tests
             Assert.Equal(2, cuantos);
             Assert.Equal("", parametros);
             Assert.Contains(proveedor, ((string)cliente.AS_GetProviderNames()).Split(','));
+
+            using (var lento = Conectar())
+            {
+                AcortarEspera(lento);
+                var reanudado = servidor.Pausar(2000);
+                var ex = Assert.Throws<COMException>(() => lento.AS_ApplyUpdates(proveedor, "tres", 0, out _, ref owner));
+                Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+                reanudado.Wait();
+            }
+            cliente.Dispose();
+            servidor.Reiniciar();
         }
 
         [Fact]
@@ -107,6 +135,13 @@ namespace LanvimexKSoLanvimex.Tests
             Assert.Equal(new object[] { "SELECT 1" }, salida);
             Assert.Equal(1, cliente.EjecutarSQL(new object[] { "" }, out _, out error));
             Assert.Equal("Sentencia vacía", error);
+
+            AcortarEspera(cliente);
+            var reanudado = servidor.Pausar(2000);
+            var ex = Assert.Throws<COMException>(() => cliente.EjecutarSQL(new object[] { "UPDATE" }, out _, out _));
+            Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
+            reanudado.Wait();
+            servidor.Reiniciar();
         }
 
         [Fact]
@@ -122,8 +157,7 @@ namespace LanvimexKSoLanvimex.Tests
         public void ConexionPerdida_AvisaInactividadOReconectaEIniciaSesion()
         {
             using var cliente = Conectar();
-            servidor.Detener();
-            servidor.Iniciar();
+            servidor.Reiniciar();
             var ex = Assert.Throws<COMException>(() => cliente.BuscarFechaServidor());
             Assert.Contains("El tiempo de inactividad ha sido superado", ex.Message);
             object parametros = DBNull.Value, owner = null;
