@@ -267,12 +267,12 @@ namespace KSoLanvimexBD
 
         public int Generic(object pDataIN,out object pDataOUT)
         {
-            object[] pDataIN_3_RN = pDataIN is DBNull ? new object[] { "" } : (object[])pDataIN;
+            object[] oDataIN = pDataIN is DBNull ? new object[] { "" } : (object[])pDataIN;
             try
             {
-                object[] pDataOUT_3_RN;
-                var resultado = com.Generic(pDataIN_3_RN, out pDataOUT_3_RN);
-                pDataOUT = pDataOUT_3_RN;
+                object[] oDataOUT;
+                var resultado = com.Generic(oDataIN, out oDataOUT);
+                pDataOUT = oDataOUT;
                 return resultado;
             }
             catch (FaultException ex)
@@ -345,10 +345,10 @@ namespace KSoLanvimexBD
         {
             try
             {
-                object[] pArrPrograma_3_RN = (object[])pArrPrograma;
-                object[] pDataOUT_3_RN;
-                com.BuscarPathProgramaArreglo(pArrPrograma_3_RN, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_3_RN);
-                pDataOUT = pDataOUT_3_RN;
+                object[] oArrPrograma = (object[])pArrPrograma;
+                object[] oDataOUT;
+                com.BuscarPathProgramaArreglo(oArrPrograma, pStParams, pStTipUsua, pStCodUsua, out oDataOUT);
+                pDataOUT = oDataOUT;
             }
             catch (FaultException ex)
             {
@@ -372,8 +372,8 @@ namespace KSoLanvimexBD
         {
             try
             {
-                object[] pDataIN_3_RN = (object[])pDataIN;
-                var resultado = com.GenerarRMT(pDataIN_3_RN);
+                object[] oDataIN = (object[])pDataIN;
+                var resultado = com.GenerarRMT(oDataIN);
                 return resultado;
             }
             catch (FaultException ex)
@@ -398,8 +398,8 @@ namespace KSoLanvimexBD
         {
             try
             {
-                object[] pDataIN_3_RN = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN_3_RN);
+                object[] oDataIN = (object[])pDataIN;
+                com.AsignaEmpresa(oDataIN);
             }
             catch (FaultException ex)
             {
