@@ -52,8 +52,8 @@ namespace KSoLanvimexBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object oResult1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (oResult1 == null) ? DBNull.Value : oResult1;
+                oResult = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return (oResult == null) ? DBNull.Value : oResult;
             }
             catch (TimeoutException to)
             {
@@ -86,16 +86,16 @@ namespace KSoLanvimexBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object oResult1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref oParams, ref OwnerData);
+                oResult = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref oParams, ref OwnerData);
                 Params = "";
-                return oResult1;
+                return oResult;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object oResult1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref oParams, ref OwnerData);
+                oResult = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref oParams, ref OwnerData);
                 Params = "";
-                return oResult1;
+                return oResult;
             }
             catch (Exception e)
             {
@@ -373,8 +373,7 @@ namespace KSoLanvimexBD
             try
             {
                 object[] oDataIN = (object[])pDataIN;
-                var resultado = com.GenerarRMT(oDataIN);
-                return resultado;
+                return com.GenerarRMT(oDataIN);
             }
             catch (FaultException ex)
             {
@@ -421,13 +420,13 @@ namespace KSoLanvimexBD
 
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
-            object[] pDataIN1, pDataOUT1;
+            object[] oDataIN, oDataOUT;
             int ret;
             try
             {
-                pDataIN1 = (object[]) pDataIN;
-                ret = com.EjecutarSQL(pDataIN1, out pDataOUT1, out pStError);
-                pDataOUT = pDataOUT1;
+                oDataIN = (object[]) pDataIN;
+                ret = com.EjecutarSQL(oDataIN, out oDataOUT, out pStError);
+                pDataOUT = oDataOUT;
                 return ret;
             }
             catch (FaultException ex)
@@ -437,11 +436,10 @@ namespace KSoLanvimexBD
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object[] pDataIN11 = (object[])pDataIN;
-                object[] pDataOUT11;
-                var resultado = com.EjecutarSQL(pDataIN11, out pDataOUT11, out pStError);
-                pDataOUT = pDataOUT11;
-                return resultado;
+                oDataIN = (object[])pDataIN;
+                ret = com.EjecutarSQL(oDataIN, out oDataOUT, out pStError);
+                pDataOUT = oDataOUT;
+                return ret;
             }
             catch (TimeoutException to)
             {
